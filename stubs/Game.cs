@@ -82,6 +82,7 @@ public class Inventory
     public ItemDrop.ItemData AddItem(string name, int stack, int quality, int variant, long crafterID,
         string crafterName)
     {
+        // Refunds take no grid slot.
         return Add(name, stack, quality, variant, new Vector2i(-1, -1));
     }
 
