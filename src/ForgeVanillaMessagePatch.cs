@@ -23,7 +23,7 @@ namespace WiresForgeOfPotentialRework
                 "$msg_upgrader_success",
                 ForgeContext.SharedItemName,
                 ForgeContext.AttemptedQuality.ToString());
-            string destroyed = Localization.instance.Localize(
+            string failed = Localization.instance.Localize(
                 "$msg_upgrader_failed",
                 ForgeContext.SharedItemName,
                 (ForgeContext.AttemptedQuality - 2).ToString());
@@ -44,7 +44,7 @@ namespace WiresForgeOfPotentialRework
             }
             // The game's failure text is always suppressed since ShowResult reports Ignore and
             // Loss itself.
-            return msg != destroyed;
+            return msg != failed;
         }
     }
 }
